@@ -59,9 +59,12 @@ namespace SERV_U_AutoStartDogService
                     }
                 }
                 WriteLog("判断服务启动状态...");
-                // A missing service (null) also takes the else branch, so the log then reports it
-                // as running.
-                if (servU != null && servU.Status == ServiceControllerStatus.Stopped)
+                // A missing service (null) is logged as not found, and nothing is started.
+                if (servU == null)
+                {
+                    WriteLog("未找到Serv-U服务，不启动任何服务...");
+                }
+                else if (servU.Status == ServiceControllerStatus.Stopped)
                 {
                     WriteLog("服务处于停止状态，正在启动...");
                     // Start only requests the start and does not wait; a failure is caught below
@@ -108,7 +111,7 @@ namespace SERV_U_AutoStartDogService
         {
             // The size check runs before every write, so the file is cleared once it passes 5 MB.
             this.DealWithLogFileSize();
-            FileStream fs = new FileStream(AppDomain.CurrentDomain.BaseDirectory + "ServiceWorkLog.txt", FileMode.OpenOrCreate, FileAccess.Write);
+            FileStream fs = new FileStream(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ServiceWorkLog.txt"), FileMode.OpenOrCreate, FileAccess.Write);
             StreamWriter m_streamWriter = new StreamWriter(fs);
 
             // OpenOrCreate keeps the old contents, and seeking to the end makes each entry an
@@ -126,7 +129,7 @@ namespace SERV_U_AutoStartDogService
         /// </summary>
         private void DealWithLogFileSize()
         {
-            string logFilePath = AppDomain.CurrentDomain.BaseDirectory + "ServiceWorkLog.txt";
+            string logFilePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ServiceWorkLog.txt");
             FileInfo fileInfo = new FileInfo(logFilePath);
             // 1024 * 1024 * 5 = 5,242,880 bytes; the file is cleared only when it is strictly
             // larger than this.
