@@ -15,6 +15,7 @@ namespace SERV_U_AutoStartDogService
     {
         private System.ComponentModel.IContainer components = null;
         private System.Timers.Timer timer_AutoStart;
+        private bool stopped;
 
         public AutoStartDogService()
         {
@@ -83,8 +84,12 @@ namespace SERV_U_AutoStartDogService
             finally
             {
                 // The timer is re-enabled even after an exception, so one failed check never ends
-                // polling.
-                this.timer_AutoStart.Enabled = true;
+                // polling, but not once the service was stopped during the check.
+                lock (this.timer_AutoStart)
+                {
+                    if (!this.stopped)
+                        this.timer_AutoStart.Enabled = true;
+                }
             }
         }
 
@@ -92,6 +97,7 @@ namespace SERV_U_AutoStartDogService
         protected override void OnStart(string[] args)
         {
             WriteLog("Serv-u看门狗服务(5秒检测一次)正在启动...");
+            this.stopped = false;
             this.timer_AutoStart.Start();
             this.timer_AutoStart.Enabled = true;
         }
@@ -99,8 +105,12 @@ namespace SERV_U_AutoStartDogService
         protected override void OnStop()
         {
             WriteLog("Serv-u看门狗服务正在停止...");
-            this.timer_AutoStart.Enabled = false;
-            this.timer_AutoStart.Stop();
+            lock (this.timer_AutoStart)
+            {
+                this.stopped = true;
+                this.timer_AutoStart.Enabled = false;
+                this.timer_AutoStart.Stop();
+            }
         }
 
         /// <summary>

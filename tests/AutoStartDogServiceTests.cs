@@ -95,6 +95,22 @@ public class AutoStartDogServiceTests
     }
 
     [Fact]
+    public void StopsPollingWhenStoppedDuringACheck()
+    {
+        // The status read blocks on a named pipe until the test writes a pid to it.
+        string pidFile = Path.Combine(services, "Serv-U.pid");
+        File.WriteAllText(Path.Combine(services, "Serv-U.cmd"), "sleep 600");
+        Assert.Equal(0, Run("mkfifo", pidFile));
+        var service = new AutoStartDogService();
+        WaitFor(() => Log.Contains("判断服务启动状态..."));
+        service.Stop();
+        File.WriteAllText(pidFile, Process.GetCurrentProcess().Id.ToString());
+        WaitFor(() => Log.Contains("服务处于运行状态，跳过..."));
+        Thread.Sleep(6000);
+        Assert.Single(Log.Split('\n'), line => line.Contains("正在从系统当前"));
+    }
+
+    [Fact]
     public void EmptiesTheLogPastFiveMegabytes()
     {
         File.WriteAllText(LogPath, new string('x', 1024 * 1024 * 5 + 1));
